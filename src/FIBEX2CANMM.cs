@@ -124,12 +124,12 @@ namespace torneTec.fibex.fibex2canmm
 
             DateTime end = DateTime.Now;
             TimeSpan diff = end-start;
-            System.Console.WriteLine("The import of FIBEX took {0},{1} Seconds.", diff.Seconds, diff.Milliseconds);
+            System.Console.WriteLine("The import of FIBEX took {0},{1:000} Seconds.", diff.Seconds, diff.Milliseconds);
             start = DateTime.Now;
             this.dataGenerator.CreateMFile(data, this.mm, new System.IO.FileInfo(mFile));
             end = DateTime.Now;
             diff = end-start;
-            System.Console.WriteLine("The export to M-File took {0},{1} Seconds.", diff.Seconds, diff.Milliseconds);
+            System.Console.WriteLine("The export to M-File took {0},{1:000} Seconds.", diff.Seconds, diff.Milliseconds);
         }
 
         /// <summary>
