@@ -115,11 +115,11 @@ namespace torneTec.fibex.fibex2canmm
             IDataStructure data = this.ImportFIBEX(fbxFile);
 
             // A null result means the import failed and was already reported; no M-file is
-            // written, and Main still exits with 0.
+            // written, and run throws so that Main exits with 2.
             if (data == null)
             {
                 mm.SendMessage(MessageIDList.GUI_MESSAGE, MessagePriority.ERROR, MethodBase.GetCurrentMethod(), new Object[] { "No Data imported!" });
-                return;
+                throw new Exception("No Data imported!");
            }
 
             DateTime end = DateTime.Now;

@@ -48,7 +48,7 @@ namespace tests
 		[Fact]
 		public void FailedImportIsLoggedWithinTheLogSize()
 		{
-			Assert.Equal(0, this.Main("no.xml", "m", "log", "x"));
+			Assert.Equal(2, this.Main("no.xml", "m", "log", "x"));
 			Assert.False(File.Exists("m"));
 			Assert.Contains("No Data imported!", File.ReadAllText("log"));
 			this.Main("no.xml", "m", "log", "150");
