@@ -33,20 +33,20 @@ namespace torneTec.fibex.fibex2canmm
 		{
 			if (args.Length >= 2) 
             {
-                FIBEX2CANMM test = new FIBEX2CANMM();
+                FIBEX2CANMM converter = new FIBEX2CANMM();
                 String fbxName = args[0];
                 if (fbxName.LastIndexOf(".") != -1)
                 {
                     // The log file defaults to the FIBEX name with its last extension swapped,
                     // e.g. "net.xml" becomes "net.log"; with no dot the field's default name
                     // stays.
-                    test.logFileName = fbxName.Remove(fbxName.LastIndexOf(".")) + ".log";
+                    converter.logFileName = fbxName.Remove(fbxName.LastIndexOf(".")) + ".log";
                 }
                 if (args.Length >= 3)
                 {
                     // An explicit third argument always overrides the name derived from the FIBEX
                     // file.
-                    test.logFileName = args[2];
+                    converter.logFileName = args[2];
                 }
                 if (args.Length == 4)
                 {
@@ -54,7 +54,7 @@ namespace torneTec.fibex.fibex2canmm
                     {
                         // Convert.ToInt32 throws on non-numeric or out-of-range text; the default
                         // of 1048576 bytes is then kept and the run continues.
-                        test.logFileSize = Convert.ToInt32(args[3]);
+                        converter.logFileSize = Convert.ToInt32(args[3]);
                     }
                     catch (Exception)
                     {
@@ -72,7 +72,7 @@ namespace torneTec.fibex.fibex2canmm
                 }
 				try 
                 {
-                    test.run(args[0], args[1]);
+                    converter.run(args[0], args[1]);
                 }
 				catch (Exception e) 
                 {
